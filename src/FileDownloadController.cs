@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Net;
+using System.Windows;
+
+namespace AlsaBex
+{
+    internal class FileDownloadController
+    {
+        #region Fields
+        private const int NumberOfParallelDownloaders = 2;
+        private int notStartedOrInterruptedDownloads = NumberOfParallelDownloaders;
+        private int _activeDownloadCount;
+        List<Thread> threads = new List<Thread>();
+        List<FileDownloader> fileDownloaders = new List<FileDownloader>();
+        private object _lockObject = new object();
+        private object _lockObject1 = new object();
+        private Media media;
+        #endregion Fields
+
+        #region Events
+
+        public event DelMediaDownloadComplete MediaDownloadCompleted;
+        public event ExceptionOccured ExceptionOccured;
+        public event DelMediaDownloadCompletedWithExceptions MediaDownloadCompletedWithExceptions;
+
+        #endregion
+
+        #region Constructor
+
+        public FileDownloadController()
+        {
+        }
+        private void OnDownloadExceptionResolved()
+        {
+            if (isExceptionOccured)
+            {
+                isExceptionOccured = false;
+            }
+        }
+        #endregion Constructor
+
+        #region Properties
+        public int ActiveDownloadCount
+        {
+            get
+            {
+                return this._activeDownloadCount;
+            }
+        }
+        #endregion Properties
+
+        #region Methods
+
+        #region internalMethods
+        internal void ControlDownloaders(IList<FileDownloader> fileDownloader, Media media)
+        {
+            this.media = media;
+            for (int i = 0; i < fileDownloader.Count; i++)
+            {
+                ThreadStart eachThread = new ThreadStart(fileDownloader[i].StartDownload);
+                fileDownloader[i].DownloadCompleted += new DelegateDownloadComplete(DownloadController_DownloadCompleted);
+                fileDownloader[i].StopAllDownloads += new StopAllDownloads(this.OnStopAllDownloads);
+                fileDownloader[i].DownloadCanceled += new Action(this.FileDownloadController_DownloadCanceled);
+                fileDownloader[i].ExceptionInFileDownloader += new ExceptionInFileDownloaderDelegate(ClearThreadWithExceptionAndReduceActiveDownloadCount);
+
+                Thread requestThread = new Thread(eachThread) { Name = fileDownloader[i].URLANDCHECKSUM.FILEURL };
+
+                this.threads.Add(requestThread);
+            }
+            this.fileDownloaders.AddRange(fileDownloader);
+
+        }
+        bool isExceptionOccured = false;
+        public bool IsExceptionOccured
+        {
+            get { return isExceptionOccured; }
+            set
+            {
+                if (isExceptionOccured)
+                {
+                    isExceptionOccured = value;
+                    foreach (FileDownloader fileDown in fileDownloaders)
+                    {
+                        fileDown.IsExceptionOccured = true;
+                    }
+                }
+            }
+        }
+
+        private void ClearThreadWithExceptionAndReduceActiveDownloadCount(Thread argThread)
+        {
+            isExceptionOccured = true;
+            lock (_lockObject1)
+            {
+                this._activeDownloadCount--;
+                RemoveFromInternalPool(argThread);
+            }
+            StartDownload();
+        }
+
+        private void FileDownloadController_DownloadCanceled()
+        {
+            lock (_lockObject1)
+            {
+                threads.Clear();
+            }
+        }
+
+        private void OnStopAllDownloads(Thread thread, string errorMessage, HttpStatusCode errorStatusCode)
+        {
+            lock (_lockObject1)
+            {
+                this._activeDownloadCount--;
+
+                int index = this.threads.IndexOf(thread);  // Exception Thread
+                if (index >= 0)
+                {
+                    this.threads.Remove(thread);
+                    ThreadStart eachThread = new ThreadStart(this.fileDownloaders[index].StartDownload);
+                    thread = new Thread(eachThread);
+                    this.threads.Insert(index, thread);
+                    this.fileDownloaders[index].IsExceptionOccured = false;
+                    isExceptionOccured = true;
+                    Delegate[] delegates = this.ExceptionOccured.GetInvocationList();
+                    foreach (Delegate dlgate in delegates)
+                    {
+                        ExceptionOccured onException = (ExceptionOccured)dlgate;
+                        onException.BeginInvoke(this.notStartedOrInterruptedDownloads, errorMessage, errorStatusCode, null, null);
+                    }
+                }
+            }
+        }
+
+        private void StopDownload(object obj)
+        {
+            ExceptionDetails exceptionDetails = (ExceptionDetails)obj;
+            this.ExceptionOccured(exceptionDetails.NotStartedOrInterruptedDownloads, exceptionDetails.ErrorMessage, exceptionDetails.ErrorStatusCode);
+        }
+
+        private void DownloadController_DownloadCompleted(Thread thread, string argMediaPath)
+        {
+            lock (_lockObject)
+            {
+                this._activeDownloadCount--;
+                this.notStartedOrInterruptedDownloads--;
+            }
+            RemoveFromInternalPool(thread);
+            if (this.threads.Count == 0)
+            {
+                if (isExceptionOccured)
+                {
+                    this.MediaDownloadCompletedWithExceptions(this.media);
+
+                    return;
+                }
+            }
+
+            StartDownload();
+        }
+
+        public void StartDownload()
+        {
+            int index = 0;
+            int currentThreadsCount = 0;
+            lock (_lockObject)
+            {
+                currentThreadsCount = threads.Count;
+            }
+
+            if (currentThreadsCount == 0 && this.MediaDownloadCompleted != null)
+            {
+                if (!isExceptionOccured)
+                {
+                    this.MediaDownloadCompleted(this.media, this.media.MEDIAPATH);
+                }
+            }
+
+            if (currentThreadsCount == 0 && this.MediaDownloadCompletedWithExceptions != null)
+            {
+                if (isExceptionOccured)
+                {
+                    this.MediaDownloadCompletedWithExceptions(this.media);
+                }
+                return;
+            }
+
+            if (currentThreadsCount != 0)
+            {
+                for (int i = 0; i < threads.Count; i++)
+                {
+                    Thread thread = threads[i];
+                    if (thread.ThreadState == ThreadState.Unstarted)
+                    {
+                        lock (_lockObject)
+                        {
+                            thread.Start();
+                            this._activeDownloadCount++;
+                        }
+                    }
+                    if (_activeDownloadCount == 2)
+                    {
+                        break;
+                    }
+                    index++;
+                }
+            }
+        }
+
+        private void RemoveFromInternalPool(Thread DownloadCompletedThread)
+        {
+            lock (_lockObject)
+            {
+                foreach (Thread DownloadCompleted in threads)
+                {
+                    if (DownloadCompleted == DownloadCompletedThread)
+                    {
+                        threads.Remove(DownloadCompleted);
+                        break;
+                    }
+                }
+            }
+        }
+        #endregion internalMethods
+
+        #endregion Methods
+    }
+}
