@@ -2,6 +2,8 @@ using System;
 
 namespace AlsaBex
 {
+    public enum DownloadCompletedType { Media }
+
     /// <summary>
     /// The event payload is immutable after construction. A null InstallAfterDownload means no
     /// choice was given.

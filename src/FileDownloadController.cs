@@ -6,6 +6,10 @@ using System.Windows;
 
 namespace AlsaBex
 {
+    public delegate void DelMediaDownloadComplete(Media media, string mediaPath);
+    public delegate void ExceptionOccured(int notStartedOrInterruptedDownloads, string errorMessage, HttpStatusCode errorStatusCode);
+    public delegate void DelMediaDownloadCompletedWithExceptions(Media media);
+
     internal class FileDownloadController
     {
         #region Fields

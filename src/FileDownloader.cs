@@ -12,7 +12,7 @@ namespace AlsaBex
 	/// <summary>
 	/// Raised by no code in this file; subscribers may attach but this class never invokes it.
 	/// </summary>
-	public delegate void StopAllDownloads();
+	public delegate void StopAllDownloads(Thread thread, string errorMessage, HttpStatusCode errorStatusCode);
 	/// <summary>
 	/// The thread is passed so the receiver can tell which parallel download finished; pInstPath
 	/// carries the media path given to the constructor, not the local file.
@@ -25,6 +25,10 @@ namespace AlsaBex
 	public delegate void DelegateUpdateProgessCallback(string mediaName, long pBytesRead);
 	public delegate void CancelParallelThreadDownload(string cancelThreadName);
 	public delegate void ExceptionInFileDownloaderDelegate(Thread retryThread);
+	/// <summary>
+	/// The user's answer on files already present: No and YesToAll both download them again.
+	/// </summary>
+	public enum ConfirmationResponse { No, YesToAll }
 	
 	/// <summary>
 	///	This class is used to download a single specified file, verifying its checksum and retrying on failure.

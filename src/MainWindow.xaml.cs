@@ -10,7 +10,6 @@ using System.Text;
 using System.Web;
 using System.Net;
 using System.Diagnostics;
-using Cadence.SPB;
 using System.Web.Script.Serialization;
 using System.Xml;
 using System.Threading;

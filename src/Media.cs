@@ -13,6 +13,11 @@ using System.Windows.Controls.Primitives;
 
 namespace AlsaBex
 {
+    public delegate void PauseMediaDownload(bool isPaused, Media media);
+    public delegate void ResumeMediaDownload(bool isResumed, Media media);
+    public delegate void CancelMediaDownload(Media media);
+    public delegate void ProgressDelegate(string mediaName, long bytesDownloaded);
+
     /// <summary>
     /// One download package shown as a control; it owns one FileDownloader per URL and a controller
     /// that runs them.

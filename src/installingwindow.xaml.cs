@@ -15,6 +15,8 @@ namespace AlsaBex
     /// <summary>
     /// Interaction logic for InstallingWindow.xaml
     /// </summary>
+    public delegate void onInstallationCompleted();
+
     public partial class InstallingWindow : Window
     {
         private const int AVERAGE_INSTALLATION_TIME = 360;
