@@ -61,6 +61,7 @@ namespace AlsaBex
         internal void ControlDownloaders(IList<FileDownloader> fileDownloader, Media media)
         {
             this.media = media;
+            this.notStartedOrInterruptedDownloads = fileDownloader.Count;
             for (int i = 0; i < fileDownloader.Count; i++)
             {
                 ThreadStart eachThread = new ThreadStart(fileDownloader[i].StartDownload);
@@ -82,9 +83,9 @@ namespace AlsaBex
             get { return isExceptionOccured; }
             set
             {
+                isExceptionOccured = value;
                 if (isExceptionOccured)
                 {
-                    isExceptionOccured = value;
                     foreach (FileDownloader fileDown in fileDownloaders)
                     {
                         fileDown.IsExceptionOccured = true;
@@ -96,7 +97,7 @@ namespace AlsaBex
         private void ClearThreadWithExceptionAndReduceActiveDownloadCount(Thread argThread)
         {
             isExceptionOccured = true;
-            lock (_lockObject1)
+            lock (_lockObject)
             {
                 this._activeDownloadCount--;
                 RemoveFromInternalPool(argThread);
@@ -114,7 +115,7 @@ namespace AlsaBex
 
         private void OnStopAllDownloads(Thread thread, string errorMessage, HttpStatusCode errorStatusCode)
         {
-            lock (_lockObject1)
+            lock (_lockObject)
             {
                 this._activeDownloadCount--;
 
@@ -122,10 +123,11 @@ namespace AlsaBex
                 if (index >= 0)
                 {
                     this.threads.Remove(thread);
-                    ThreadStart eachThread = new ThreadStart(this.fileDownloaders[index].StartDownload);
-                    thread = new Thread(eachThread);
+                    FileDownloader failedDownloader = this.fileDownloaders.Find(downloader => downloader.URLANDCHECKSUM.FILEURL == thread.Name);
+                    ThreadStart eachThread = new ThreadStart(failedDownloader.StartDownload);
+                    thread = new Thread(eachThread) { Name = thread.Name };
                     this.threads.Insert(index, thread);
-                    this.fileDownloaders[index].IsExceptionOccured = false;
+                    failedDownloader.IsExceptionOccured = false;
                     isExceptionOccured = true;
                     Delegate[] delegates = this.ExceptionOccured.GetInvocationList();
                     foreach (Delegate dlgate in delegates)
@@ -192,22 +194,22 @@ namespace AlsaBex
 
             if (currentThreadsCount != 0)
             {
-                for (int i = 0; i < threads.Count; i++)
+                lock (_lockObject)
                 {
-                    Thread thread = threads[i];
-                    if (thread.ThreadState == ThreadState.Unstarted)
+                    for (int i = 0; i < threads.Count; i++)
                     {
-                        lock (_lockObject)
+                        Thread thread = threads[i];
+                        if (thread.ThreadState == ThreadState.Unstarted)
                         {
                             thread.Start();
                             this._activeDownloadCount++;
                         }
+                        if (_activeDownloadCount == 2)
+                        {
+                            break;
+                        }
+                        index++;
                     }
-                    if (_activeDownloadCount == 2)
-                    {
-                        break;
-                    }
-                    index++;
                 }
             }
         }

@@ -198,7 +198,7 @@ namespace AlsaBex
                     // connections.
                     hwReq.ConnectionGroupName = mediaName;
                     hwReq.UseDefaultCredentials = true;
-                    Random random = new Random();
+                    Random random = new Random(Guid.NewGuid().GetHashCode());
 
                     // Sleeps 400 to 1960 ms (40 × 10..49) so parallel downloads don't all hit the
                     // server at once.
@@ -451,8 +451,7 @@ namespace AlsaBex
         public bool IsExceptionOccured
         {
             get { return (isExceptionOccured); }
-            // Any assignment clears the flag; the assigned value is ignored.
-            set { this.isExceptionOccured = false; }
+            set { this.isExceptionOccured = value; }
         }
     }
 }
