@@ -112,7 +112,7 @@ namespace AlsaBex
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                XmlTextReader xmlReader = XMLProcessing.GetXMLData("http://media.cdn.example/v1/dratatia/SPB172/SPB%2017.2/DRATATIA/BASE/SPBLiteXML.xml", string.Empty, string.Empty);
+                XmlTextReader xmlReader = XMLProcessing.GetXMLData("https://media.cdn.example/v1/dratatia/SPB172/SPB%2017.2/DRATATIA/BASE/SPBLiteXML.xml", string.Empty, string.Empty);
                 if (xmlReader != null)
                 {
                     xmlReader.XmlResolver = null;
@@ -130,7 +130,7 @@ namespace AlsaBex
                 XmlNodeList xmlNodeList = xmlDoc.SelectSingleNode("descendant::FILES").ChildNodes;
 
                 // DownloadPath format ..
-                string strDownloadPath = "http://media.cdn.example/v1/dratatia" + strMediaPath;
+                string strDownloadPath = "https://media.cdn.example/v1/dratatia" + strMediaPath;
                 string strFileUrl, strChecksum;
                 long fileSize, TotalFileSize = 0;
 
@@ -151,7 +151,7 @@ namespace AlsaBex
 
                 if (DownloadManager.Instance.IsFirstOccurance)
                 {
-                    string strDownloadServerPath = "http://media.cdn.example/v1/dratatia";
+                    string strDownloadServerPath = "https://media.cdn.example/v1/dratatia";
                     DownloadManager.Instance.Start(lstMedias, strDownloadServerPath);
                     DownloadManager.Instance.Owner = this;
                 }
@@ -159,6 +159,7 @@ namespace AlsaBex
             catch (Exception ex)
             {
                 Logger.WriteToLog("Exception occured while starting downloading.." + ex.Message.ToString());
+                MessageBox.Show(ex.Message.ToString(), DrataTiaLiteGlobalVariables.MessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Error);
                 Environment.Exit(0);
                 Application.Current.Shutdown();
             }
@@ -228,7 +229,7 @@ namespace AlsaBex
                         break;
 
                     default:
-                        break;
+                        throw new Exception(objEncryptedpathServiceResponse.message);
                 }
 
                 Logger.WriteToLog("encryptedUrlToMediaFolder received: " + (!string.IsNullOrEmpty(encryptedUrlToMediaFolder)).ToString());

@@ -126,15 +126,15 @@ namespace AlsaBex
 
                 if (DrataTiaLiteGlobalVariables.bUseDevServer)
                 {
-                    DrataTiaLiteGlobalVariables.strXMLServerPath = "http://sw.downloads.example/id_dev/id/DrataTia_Trial/version" + minorStr + "/spb_trial_releases.xml";
+                    DrataTiaLiteGlobalVariables.strXMLServerPath = "https://sw.downloads.example/id_dev/id/DrataTia_Trial/version" + minorStr + "/spb_trial_releases.xml";
                 }
                 else if (DrataTiaLiteGlobalVariables.bUseRegressionServer)
                 {
-                    DrataTiaLiteGlobalVariables.strXMLServerPath = "http://sw.downloads.example/id_regr/id/DrataTia_Trial/version" + minorStr + "/spb_trial_releases.xml";
+                    DrataTiaLiteGlobalVariables.strXMLServerPath = "https://sw.downloads.example/id_regr/id/DrataTia_Trial/version" + minorStr + "/spb_trial_releases.xml";
                 }
                 else
                 {
-                    DrataTiaLiteGlobalVariables.strXMLServerPath = "http://sw.downloads.example/id/DrataTia_Trial/version" + minorStr + "/spb_trial_releases.xml";
+                    DrataTiaLiteGlobalVariables.strXMLServerPath = "https://sw.downloads.example/id/DrataTia_Trial/version" + minorStr + "/spb_trial_releases.xml";
                 }
 
                 Logger.WriteToLog("DrataTiaLiteGlobalVariables.strXMLServerPath Path: " + DrataTiaLiteGlobalVariables.strXMLServerPath);
