@@ -153,7 +153,7 @@ namespace AlsaBex
                 XmlNode packageXmlNode = mainXmlDoc.SelectSingleNode("//repository[@url='" + localRepositoryPath + "']//PRODUCT[@name='" + productName + "']//DownloadStatus");
 
                 //Update the value denoting the download status
-                packageXmlNode.Value = status;
+                packageXmlNode.InnerText = status;
             }
             catch (Exception ex)
             {
@@ -191,8 +191,8 @@ namespace AlsaBex
                 localMachineInfoNode.AppendChild(productNode);
             }
 
-            // Each attribute is written only when it is missing. An existing Product keeps its old
-            // DisplayName and DisplayVersion, so these values are never updated.
+            // Each attribute is created only when it is missing. DisplayName and DisplayVersion
+            // are then set, so an existing Product takes the new values.
             XmlAttribute productNameAttribute = productNode.Attributes["name"];
             if (productNameAttribute == null)
             {
@@ -205,17 +205,17 @@ namespace AlsaBex
             if (displayNameAttribute == null)
             {
                 displayNameAttribute = mainXmlDoc.CreateAttribute("DisplayName");
-                displayNameAttribute.Value = displayName;
                 productNode.Attributes.Append(displayNameAttribute);
             }
+            displayNameAttribute.Value = displayName;
 
             XmlAttribute displayVersionAttribute = productNode.Attributes["DisplayVersion"];
             if (displayVersionAttribute == null)
             {
                 displayVersionAttribute = mainXmlDoc.CreateAttribute("DisplayVersion");
-                displayVersionAttribute.Value = displayVersion;
                 productNode.Attributes.Append(displayVersionAttribute);
             }
+            displayVersionAttribute.Value = displayVersion;
         }
 
         /// <summary>

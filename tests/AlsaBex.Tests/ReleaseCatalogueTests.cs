@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using AlsaBex;
 using Xunit;
@@ -110,6 +111,20 @@ namespace AlsaBex.Tests
             Assert.Equal(new[] { "p1", "p2", "p3" }, XMLProcessing.GetPackageNames(doc, families, "R1").Select(node => node.InnerText));
             Assert.True(XMLProcessing.CheckExistingRepositoryTag(doc, "R2"));
             Assert.False(XMLProcessing.CheckExistingRepositoryTag(doc, "R3"));
+        }
+
+        [Fact]
+        public void LocalMachineInfoTakesTheNewNameAndVersionOfARecordedProduct()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<root><LocalMachineInfo><Product name='Trial' DisplayName='Trial 17.2' DisplayVersion='17.2'/></LocalMachineInfo></root>");
+            MethodInfo createOrUpdate = typeof(XMLProcessing).GetMethod("CreateOrUpdateLocalMachineInfoNodeInXml", BindingFlags.NonPublic | BindingFlags.Static);
+
+            createOrUpdate.Invoke(null, new object[] { doc, "Trial", "Trial 17.2-s003", "17.2-s003" });
+
+            XmlNode product = doc.SelectSingleNode("//LocalMachineInfo/Product[@name='Trial']");
+            Assert.Equal("Trial 17.2-s003", product.Attributes["DisplayName"].Value);
+            Assert.Equal("17.2-s003", product.Attributes["DisplayVersion"].Value);
         }
 
         [Theory]
