@@ -409,11 +409,11 @@ namespace AlsaBex
             {
                 // With -SHORTCUT the setup also creates the desktop shortcut. Otherwise the
                 // arguments are identical.
-                launchArguments = "/hide_progress /hide_splash " + "-TARGETDIR=\"" + DrataTiaLiteGlobalVariables.InstallationFolder + "\"" + "-HOME=\"" + DrataTiaLiteGlobalVariables.HomeDirFolder + "\"" + "-SHORTCUT";
+                launchArguments = "/hide_progress /hide_splash " + "-TARGETDIR=\"" + DrataTiaLiteGlobalVariables.InstallationFolder + "\"" + " -HOME=\"" + DrataTiaLiteGlobalVariables.HomeDirFolder + "\"" + " -SHORTCUT";
             }
             else
             {
-                launchArguments = "/hide_progress /hide_splash " + "-TARGETDIR=\"" + DrataTiaLiteGlobalVariables.InstallationFolder + "\"" + "-HOME=\"" + DrataTiaLiteGlobalVariables.HomeDirFolder + "\"";
+                launchArguments = "/hide_progress /hide_splash " + "-TARGETDIR=\"" + DrataTiaLiteGlobalVariables.InstallationFolder + "\"" + " -HOME=\"" + DrataTiaLiteGlobalVariables.HomeDirFolder + "\"";
             }
 
             ProcessStartInfo startInfo = new ProcessStartInfo();
