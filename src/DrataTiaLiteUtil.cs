@@ -514,18 +514,19 @@ namespace AlsaBex
                 // built. If the server is unreachable, GetResponse throws a WebException, the
                 // catch below logs it, and nothing is posted.
                 HttpWebResponse response = (System.Net.HttpWebResponse)httpCheckServerAlive.GetResponse();
+                response.Close();
 
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ContentType = "application/json";
 
                 System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
 
-                // The JSON is built by concatenation, so the values are inserted exactly as given.
+                // The JSON is built by concatenation, with the values escaped as JSON strings.
                 // The error code is sent as a quoted string, e.g. 1603 becomes
                 // "install_status_code":"1603".
-                strJsonData = "{\"bundle_name\":\"" + bundleName +
+                strJsonData = "{\"bundle_name\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(bundleName) +
                                 "\", \"install_status_code\":\"" + errorCode +
-                                "\", \"install_status_message\":\"" + StatusMsg +
+                                "\", \"install_status_message\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(StatusMsg) +
                                 "\"}";
 
                 Logger.WriteToLog("MFP Data: " + strJsonData);
