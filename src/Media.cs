@@ -265,13 +265,14 @@ namespace AlsaBex
         #endregion
 
         /// <summary>
-        /// Raises cancel on every subscribed downloader; with no downloaders the event is null and
-        /// this call throws.
+        /// Raises cancel on every subscribed downloader; with no downloaders there is nothing to
+        /// cancel.
         /// </summary>
         public void CancelDownloadOnApplicationClose()
         {
             IsCanceled = true;
-            OnCancelMediaDownload(this);
+            if (OnCancelMediaDownload != null)
+                OnCancelMediaDownload(this);
         }
     }
 }
