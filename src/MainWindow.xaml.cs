@@ -593,7 +593,7 @@ namespace AlsaBex
 
         private void CreateDesktopShortcut_Click(object sender, RoutedEventArgs e)
         {
-            if (false == CreateDesktopShortcut.IsEnabled)
+            if (false == CreateDesktopShortcut.IsChecked)
             {
                 Logger.WriteToLog("CreateDesktopShortcut false");
             }
