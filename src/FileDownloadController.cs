@@ -19,7 +19,6 @@ namespace AlsaBex
         List<Thread> threads = new List<Thread>();
         List<FileDownloader> fileDownloaders = new List<FileDownloader>();
         private object _lockObject = new object();
-        private object _lockObject1 = new object();
         private Media media;
         #endregion Fields
 
@@ -107,7 +106,7 @@ namespace AlsaBex
 
         private void FileDownloadController_DownloadCanceled()
         {
-            lock (_lockObject1)
+            lock (_lockObject)
             {
                 threads.Clear();
             }
