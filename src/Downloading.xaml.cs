@@ -103,6 +103,8 @@ namespace AlsaBex
                     obj.Show();
                 }
 
+                DownloadManager.Instance.OnDownloadCompleted -= OnDownloadCompleted;
+                DownloadManager.Instance.OnProgressUpdate -= UpdateDownloadProgress;
                 this.Close();
             }));
         }
