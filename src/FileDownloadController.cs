@@ -20,6 +20,7 @@ namespace AlsaBex
         List<FileDownloader> fileDownloaders = new List<FileDownloader>();
         private object _lockObject = new object();
         private Media media;
+        private bool isMediaEndReported = false;
         #endregion Fields
 
         #region Events
@@ -172,6 +173,16 @@ namespace AlsaBex
             lock (_lockObject)
             {
                 currentThreadsCount = threads.Count;
+                // When the last two downloads finish together, both find no thread left; only the
+                // first reports the end of the media.
+                if (currentThreadsCount == 0)
+                {
+                    if (isMediaEndReported)
+                    {
+                        return;
+                    }
+                    isMediaEndReported = true;
+                }
             }
 
             if (currentThreadsCount == 0 && this.MediaDownloadCompleted != null)
