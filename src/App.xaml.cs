@@ -43,8 +43,7 @@ namespace AlsaBex
                 Environment.Exit(0);
             }
 
-            // Needs write access to the executable's folder because mfp.dll is later extracted to
-            // the current directory, which is normally this folder.
+            // Needs write access to the executable's folder because mfp.dll is later extracted to it.
             if (!DrataTiaLiteUtil.CheckIfUserHasWritePermissions(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)))
             {
                 MessageBox.Show("User does not have write permissions to the folder" + Environment.NewLine +
@@ -128,9 +127,9 @@ namespace AlsaBex
                 Logger.WriteToLog("Lite Installer launched with no command line parameters");
             }
 
-            // The relative file name writes into the current working directory. An existing file
-            // is overwritten.
-            ResourceExtractor.ExtractResourceToFile("AlsaBex.Resources.mfp.dll", "mfp.dll");
+            // Extracted beside the executable, where the DLL is loaded from. An existing file is
+            // overwritten.
+            ResourceExtractor.ExtractResourceToFile("AlsaBex.Resources.mfp.dll", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "mfp.dll"));
 
             DrataTiaLiteGlobalVariables.strWelcomeText = string.Format("Welcome to DrataTia Trial Installer");
             AuthWindow authWindow = new AuthWindow();
