@@ -227,6 +227,9 @@ namespace AlsaBex
 
         internal void OnMediaDownloadCompleted(Media downloadCompletedMedia, string argMediaPath)
         {
+            // The finished downloaders no longer need the shared resume event.
+            foreach (FileDownloader fileDownloader in downloaders)
+                DownloadManager.Instance.MediaDownloadController.ResumeDownload -= fileDownloader.Media_OnResumeDownloadMedia;
         }
 
         #endregion
