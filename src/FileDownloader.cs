@@ -386,13 +386,18 @@ namespace AlsaBex
 		}
 		
 		/// <summary>
-		/// Sets the flag whatever media is passed; the reader sees it at its next chunk.
+		/// Sets the flag only for the media passed; the reader sees it at its next chunk.
 		/// </summary>
 		public void Media_OnPauseDownloadMedia(bool isPaused, Media pausedMedia)
 		{
 			if (this.isPaused == false)
 			{
-				this.isPaused = true;
+				// Only the matching media's downloader pauses, as with resume, so a shared pause
+				// event never blocks a downloader that its resume would not wake.
+				if (mediaName == pausedMedia.MediaName)
+				{
+					this.isPaused = true;
+				}
 			}
 		}
 
